@@ -1,0 +1,128 @@
+using Microsoft.Office.Interop.Excel;
+using System.Runtime.InteropServices;
+
+namespace DalreRen.ExcelMigrate.Windows;
+
+public static class Excel
+{
+    public static Microsoft.Office.Interop.Excel.Application NewApp()
+    {
+        Type? officeType = Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
+        Microsoft.Office.Interop.Excel.Application app = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(officeType)!;
+
+        app.DisplayAlerts = false;
+
+        return app;
+    }
+
+    public static (Microsoft.Office.Interop.Excel.Application app, Microsoft.Office.Interop.Excel.Workbooks workbooks) Instantiate()
+    {
+        Microsoft.Office.Interop.Excel.Application app = NewApp();
+        Microsoft.Office.Interop.Excel.Workbooks workbooks = app.Workbooks;
+        return (app, workbooks);
+    }
+
+    public static void Finalize(Microsoft.Office.Interop.Excel.Application app, Microsoft.Office.Interop.Excel.Workbooks workbooks)
+    {
+        Finalize(workbooks);
+        Finalize(app);
+    }
+
+    public static void Finalize(Object obj)
+    {
+        if (obj is Microsoft.Office.Interop.Excel.Application app)
+        {
+            app.Quit();
+        }
+        else if (obj is Microsoft.Office.Interop.Excel.Workbooks workbooks)
+        {
+            workbooks.Close();
+        }
+
+        if (Marshal.IsComObject(obj))
+        {
+            Marshal.ReleaseComObject(obj);
+        }
+    }
+
+    public static List<string> FindFileReferences(this Microsoft.Office.Interop.Excel.Workbooks workbooks, string xlsPath)
+    {
+        List<string> linked = new List<string>();
+        Microsoft.Office.Interop.Excel.Workbook? wb = null;
+
+        try
+        {
+            try
+            {
+                wb = workbooks.Open(xlsPath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+            }
+            catch (COMException) {
+                Console.WriteLine($"{xlsPath}: file might be password protected, cannot determine dependencies");
+                return linked;
+            }
+
+            Array? linkList = wb.LinkSources(Microsoft.Office.Interop.Excel.XlLink.xlExcelLinks) as Array;
+
+            if (linkList != null && linkList is Array)
+            {
+                foreach (var link in linkList)
+                {
+                    var lk = link as string;
+                    if (lk != null)
+                    {
+                        if (File.Exists(lk))
+                        {
+                            linked.Add(lk);
+                        }
+                        else
+                        {
+                            Console.WriteLine("file in path '{0}' doesn't exist", lk);
+                        }
+                    }
+                }
+            }
+
+            return linked;
+        }
+        catch {
+            throw;
+        }
+        finally
+        {
+            if (wb != null)
+            {
+                wb.Close(Type.Missing, Type.Missing, Type.Missing);
+                Marshal.ReleaseComObject(wb);
+            }
+        }
+    }
+
+    public static void SharepointifyLinks(this Microsoft.Office.Interop.Excel.Workbooks workbooks, String inFile, String outFile, OperationContext ctx)
+    {
+        Microsoft.Office.Interop.Excel.Workbook wb = workbooks.Open(inFile, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+
+        try
+        {
+            Array? linkList = wb.LinkSources(Microsoft.Office.Interop.Excel.XlLink.xlExcelLinks) as Array;
+            if (linkList != null)
+            {
+                foreach (var link in linkList)
+                {
+                    var lk = link as string;
+                    if (lk != null && File.Exists(lk))
+                    {
+                        string lnk = ctx.SourceToWebPath(lk);
+                        wb.ChangeLink(lk, lnk, Microsoft.Office.Interop.Excel.XlLinkType.xlLinkTypeExcelLinks);
+                    }
+                }
+            }
+
+            wb.SaveAs2(outFile, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+        }
+        finally
+        {
+            wb.Close(Type.Missing, Type.Missing, Type.Missing);
+            Marshal.ReleaseComObject(wb);
+        }
+    }
+}
