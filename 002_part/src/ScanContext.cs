@@ -3,7 +3,7 @@ using System.Text;
 
 namespace DalreRen.ExcelMigrate;
 
-public record ScanContext(Dictionary<string, string> SourceRoots, string TargetRoot) 
+public record ScanContext(Dictionary<string, string> SourceRoots, string? TargetRoot = null) 
 {
     public (string, string) GetRelativeToRootPath(string sourcePath) 
     {

@@ -7,7 +7,7 @@ public static class Excel
 {
     public static Microsoft.Office.Interop.Excel.Application NewApp()
     {
-        Type? officeType = Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046"));
+        Type? officeType = Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")) ?? typeof(Microsoft.Office.Interop.Excel.Application);
         Microsoft.Office.Interop.Excel.Application app = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(officeType)!;
 
         app.DisplayAlerts = false;
@@ -92,7 +92,7 @@ public static class Excel
             if (wb != null)
             {
                 wb.Close(Type.Missing, Type.Missing, Type.Missing);
-                Marshal.ReleaseComObject(wb);
+                Finalize(wb);
             }
         }
     }
@@ -122,7 +122,7 @@ public static class Excel
         finally
         {
             wb.Close(Type.Missing, Type.Missing, Type.Missing);
-            Marshal.ReleaseComObject(wb);
+            Finalize(wb);
         }
     }
 }

@@ -1,5 +1,6 @@
 using Microsoft.Graph.Models;
 using Terminal.Gui;
+using Application = Terminal.Gui.Application;
 
 namespace DalreRen.ExcelMigrate.Tui;
 
