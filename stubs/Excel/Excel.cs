@@ -19,7 +19,7 @@ public class Application
 
 public class Workbooks
 {
-    private readonly List<Workbook> opened = [];
+    internal readonly List<Workbook> Opened = [];
 
     // Throws COMException, as Excel does, for a file it cannot read as a workbook (.xls, password protected, anything else).
     public Workbook Open(string Filename, object UpdateLinks, object ReadOnly, object Format, object Password, object WriteResPassword,
@@ -28,8 +28,8 @@ public class Workbooks
     {
         try
         {
-            var workbook = new Workbook(Filename);
-            opened.Add(workbook);
+            var workbook = new Workbook(Filename, this);
+            Opened.Add(workbook);
             return workbook;
         }
         catch (Exception e)
@@ -40,8 +40,7 @@ public class Workbooks
 
     public void Close()
     {
-        opened.ForEach(wb => wb.Close(Type.Missing, Type.Missing, Type.Missing));
-        opened.Clear();
+        Opened.ToList().ForEach(wb => wb.Close(Type.Missing, Type.Missing, Type.Missing));
     }
 }
 
@@ -49,12 +48,15 @@ public class Workbook
 {
     private readonly string folder;
     private readonly SpreadsheetDocument document;
+    private readonly Workbooks owner;
 
     // The file is read into memory, so that changed links reach only the file given to SaveAs2.
-    internal Workbook(string path)
+    internal Workbook(string path, Workbooks owner)
     {
+        this.owner = owner;
         folder = Path.GetDirectoryName(Path.GetFullPath(path))!;
-        var stream = new MemoryStream(File.ReadAllBytes(path));
+        var stream = new MemoryStream();
+        stream.Write(File.ReadAllBytes(path));
         document = SpreadsheetDocument.Open(stream, true);
         _ = document.WorkbookPart ?? throw new InvalidDataException("no workbook part");
     }
@@ -82,7 +84,11 @@ public class Workbook
         document.Clone((string)Filename).Dispose();
     }
 
-    public void Close(object SaveChanges, object Filename, object RouteWorkbook) => document.Dispose();
+    public void Close(object SaveChanges, object Filename, object RouteWorkbook)
+    {
+        owner.Opened.Remove(this);
+        document.Dispose();
+    }
 
     private IEnumerable<(ExternalWorkbookPart Part, ExternalRelationship Relationship, string Source)> Links() =>
         document.WorkbookPart!.ExternalWorkbookParts.SelectMany(part => part.ExternalRelationships
