@@ -6,9 +6,9 @@ namespace DalreRen.ExcelMigrate.Tests;
 // Makes the test workbooks: one empty sheet and an external link to each target (a path, relative or absolute, or a web address).
 public static class Workbooks
 {
-    public const string LinkPathType = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath";
+    private const string LinkPathType = "http://schemas.openxmlformats.org/officeDocument/2006/relationships/externalLinkPath";
 
-    public static string Make(string path, params string[] links)
+    public static void Make(string path, params string[] links)
     {
         Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path)!);
         using var document = SpreadsheetDocument.Create(path, DocumentFormat.OpenXml.SpreadsheetDocumentType.Workbook);
@@ -24,7 +24,6 @@ public static class Workbooks
             references.Append(new ExternalReference { Id = workbook.GetIdOfPart(part) });
         }
         workbook.Workbook = new Workbook(new Sheets(new Sheet { Id = workbook.GetIdOfPart(sheet), SheetId = 1, Name = "Sheet1" }), references);
-        return path;
     }
 
     public static List<string> Links(string path)
