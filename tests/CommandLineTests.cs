@@ -64,13 +64,13 @@ public class CommandLineTests
         Environment.SetEnvironmentVariable("EXCELMIGRATE_GRAPH_URL", graph.Url);
         var dir = MakeFiles();
 
-        var output = Run("x\n7\n2\n0\n2\n", "--output", "Archive", Path.Combine(dir, "a.xlsx"), Path.Combine(dir, "d.xlsx"));
+        var output = Run("x\n7\n2\n0\n2\n", "--output", "My Archive", Path.Combine(dir, "a.xlsx"), Path.Combine(dir, "d.xlsx"));
 
         Assert.Contains("Connected as Test User", output);
         Assert.Contains("1. Finance\n2. Sales\nPick a number: Pick a number: Pick a number: Select a channel:\n1. General\n2. Reports\nPick a number: Pick a number: upload", output);
-        Assert.Contains($"break reference cycle in {dir}/d.xlsx -> Archive/d.xlsx", output);
-        var web = graph.Url.Replace("/v1.0", "/sites/t2/c2/Archive/");
-        string Uploaded(string path) => graph.Uploaded("t2", "c2", "Archive/" + path);
+        Assert.Contains($"break reference cycle in {dir}/d.xlsx -> My Archive/d.xlsx", output);
+        var web = graph.Url.Replace("/v1.0", "/sites/t2/c2/My%20Archive/");
+        string Uploaded(string path) => graph.Uploaded("t2", "c2", "My Archive/" + path);
         Assert.Equal(File.ReadAllBytes(Path.Combine(dir, "notes.xlsx")), File.ReadAllBytes(Uploaded("notes.xlsx")));
         Assert.Empty(Workbooks.Links(Uploaded("sub/c.xlsx")));
         Assert.Equal([web + "b.xlsx", web + "notes.xlsx"], Workbooks.Links(Uploaded("a.xlsx")));

@@ -93,9 +93,13 @@ public sealed class TuiTests : IDisposable
     private ActionsWindow Actions => window.Subviews.OfType<ActionsWindow>().Single();
 
     [Fact]
-    public void LogInShowsTheUserAndTheTeams()
+    public void LogInShowsTheUserAndTheTeamsAndA_CancelledDialogLeavesTheAppRunning()
     {
+        window.Running = true;
+        WhenShown("Azure AD Login", dialog => Click(dialog, "Cancel"));
         LogIn();
+        RunUntil(() => window.Azure.Client != null);
+        Assert.True(window.Running);
 
         Assert.Equal(["Test User", "Select a Team"], Labels(window.Azure));
         Assert.Equal(["Finance", "Sales"], Items(window.Azure));
@@ -152,6 +156,11 @@ public sealed class TuiTests : IDisposable
         Assert.Equal(["Select a channel to allow migration"], Labels(Actions));
         PickChannel(0, 0);
         Assert.Empty(Labels(Actions));
+
+        WhenShown("", dialog => Click(dialog, "OK"));
+        Open(window.Sources, 0);
+        Assert.Empty(Items(Actions));
+        Assert.Equal(["Perform a scan to allow migration"], Labels(Actions));
     }
 
     [Fact]

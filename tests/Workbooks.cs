@@ -29,6 +29,6 @@ public static class Workbooks
     public static List<string> Links(string path)
     {
         using var document = SpreadsheetDocument.Open(path, false);
-        return document.WorkbookPart!.ExternalWorkbookParts.SelectMany(p => p.ExternalRelationships).Select(r => r.Uri.ToString()).ToList();
+        return document.WorkbookPart!.ExternalWorkbookParts.SelectMany(p => p.ExternalRelationships).Select(r => r.Uri.OriginalString).ToList();
     }
 }

@@ -41,7 +41,10 @@ internal class AzureWindow : FrameView
         Application.MainLoop.Invoke(async () =>
         {
             Client = await ClientInfo.Prepare(DalreRen.ExcelMigrate.Client.Connect());
-            Application.RequestStop();
+            if (bi.Running)
+            {
+                Application.RequestStop();
+            }
             TransformIntoAPickle();
         });
         Application.Run(bi);

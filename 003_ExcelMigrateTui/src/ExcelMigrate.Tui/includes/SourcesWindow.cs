@@ -86,6 +86,7 @@ internal class SourcesWindow : FrameView
 
             SelectedFiles.Remove((string)arg.Value);
             ListElem!.SetSource(SelectedFiles.ToList());
+            OnFilesSelected?.Invoke(SelectedFiles.ToList());
         };
 
         Add(ListElem);
