@@ -31,26 +31,26 @@ internal class AzureWindow : FrameView
             X = Pos.Center(),
             Y = Pos.Center(),
         };
-        Dialog bi = new("Azure AD Login", cancelButton)
+        Dialog loginDialog = new("Azure AD Login", cancelButton)
         {
             Width = 50,
             Height = 8,
         };
-        bi.Add(label);
+        loginDialog.Add(label);
         cancelButton.Clicked += () => Application.RequestStop();
         Application.MainLoop.Invoke(async () =>
         {
             Client = await ClientInfo.Prepare(DalreRen.ExcelMigrate.Client.Connect());
-            if (bi.Running)
+            if (loginDialog.Running)
             {
                 Application.RequestStop();
             }
-            TransformIntoAPickle();
+            ShowTeamsOrChannels();
         });
-        Application.Run(bi);
+        Application.Run(loginDialog);
     }
 
-    private void TransformIntoAPickle()
+    private void ShowTeamsOrChannels()
     {
         if (Client == null)
         {
@@ -66,7 +66,7 @@ internal class AzureWindow : FrameView
         };
         Add(pickALabel);
 
-        ListView ts = new()
+        ListView list = new()
         {
             Y = 3,
             Width = Dim.Fill(),
@@ -76,11 +76,11 @@ internal class AzureWindow : FrameView
         if (SelectedTeam == null)
         {
             pickALabel.Text = "Select a Team";
-            ts.SetSource(Client!.Teams.Select(t => new ListItem(t)).ToList());
-            ts.OpenSelectedItem += (ListViewItemEventArgs args) =>
+            list.SetSource(Client!.Teams.Select(t => new ListItem(t)).ToList());
+            list.OpenSelectedItem += (ListViewItemEventArgs args) =>
             {
                 SelectedTeam = ((ListItem)args.Value).IntoTeam();
-                TransformIntoAPickle();
+                ShowTeamsOrChannels();
             };
         }
         else
@@ -90,7 +90,7 @@ internal class AzureWindow : FrameView
                 null => $"Select a Channel in {SelectedTeam.DisplayName}",
                 not null => $"Selected: {SelectedTeam.DisplayName} / {SelectedChannel.DisplayName}",
             };
-            ts.OpenSelectedItem += (ListViewItemEventArgs args) =>
+            list.OpenSelectedItem += (ListViewItemEventArgs args) =>
             {
                 ListItem lit = (ListItem)args.Value;
                 if (lit.Inner == null)
@@ -103,7 +103,7 @@ internal class AzureWindow : FrameView
                     SelectedChannel = lit.IntoChannel();
                 }
                 OnChannelSelected?.Invoke(SelectedChannel!);
-                TransformIntoAPickle();
+                ShowTeamsOrChannels();
             };
 
             Application.MainLoop.Invoke(async () =>
@@ -111,9 +111,9 @@ internal class AzureWindow : FrameView
                 List<Channel> channels = SelectedTeam.Channels ?? (await Client!.Client.Teams[SelectedTeam.Id].Channels.GetAsync())!.Value!;
                 SelectedTeam.Channels ??= channels;
 
-                ts.SetSource(SelectedTeam.Channels.Select(t => new ListItem(t)).Append(new ListItem(null)).ToList());
+                list.SetSource(SelectedTeam.Channels.Select(t => new ListItem(t)).Append(new ListItem(null)).ToList());
             });
         }
-        Add(ts);
+        Add(list);
     }
 }

@@ -73,9 +73,9 @@ public class Program
                         var teamChannels = await client.Teams[team.Id].Channels.GetAsync();
 
                         System.Console.WriteLine("Select a channel:");
-                        var item = ConsoleUtils.SelectObject(teamChannels.Value, ch => ch.DisplayName ?? ch.Id ?? "unknown channel");
+                        var channel = ConsoleUtils.SelectObject(teamChannels.Value, ch => ch.DisplayName ?? ch.Id ?? "unknown channel");
 
-                        var fileFolder = await client.Teams[team.Id].Channels[item.Id].FilesFolder.GetAsync();
+                        var fileFolder = await client.Teams[team.Id].Channels[channel.Id].FilesFolder.GetAsync();
                         var ctx = new OperationContext(scanCtx, SharepointContext.FromDriveItem(fileFolder), null);
 
                         foreach (var op in ops)

@@ -19,8 +19,8 @@ public static class Utils
         var result = new Dictionary<string, string>();
         foreach (var (drive, paths) in drivesToPaths)
         {
-            var mostNestedPath = @paths.First();
-            var segments = Path.GetDirectoryName(Path.GetRelativePath(drive, mostNestedPath)).Split(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
+            var firstPath = paths.First();
+            var segments = Path.GetDirectoryName(Path.GetRelativePath(drive, firstPath)).Split(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
 
             // ends in / or \, so append for testing
             var curPath = (Path.EndsInDirectorySeparator(drive) ? drive : drive+Path.DirectorySeparatorChar);
@@ -43,6 +43,6 @@ public static class Utils
 public interface IMapNode
 {
     string GetPath();// the path the file is referenced as
-    IEnumerable<IMapNode> GetReferences();// returns all the IMapNodes that reference this one, such as other PhysicalFileNodes or RefNodes
+    IEnumerable<IMapNode> GetReferences();// returns all the IMapNodes this one references, such as other PhysicalFileNodes or RefNodes
     bool IsStrong(); // PhysicalFileNodes are strong, RefNodes are weak
 }
