@@ -58,7 +58,7 @@ internal class AzureWindow : FrameView
         }
 
         RemoveAll();
-        Add(new Label(Client?.User!));
+        Add(new Label(Client.User));
 
         Label pickALabel = new()
         {
@@ -76,7 +76,7 @@ internal class AzureWindow : FrameView
         if (SelectedTeam == null)
         {
             pickALabel.Text = "Select a Team";
-            list.SetSource(Client!.Teams.Select(t => new ListItem(t)).ToList());
+            list.SetSource(Client.Teams.Select(t => new ListItem(t)).ToList());
             list.OpenSelectedItem += (ListViewItemEventArgs args) =>
             {
                 SelectedTeam = ((ListItem)args.Value).IntoTeam();

@@ -1,4 +1,3 @@
-using Microsoft.Graph.Models;
 using Terminal.Gui;
 
 namespace DalreRen.ExcelMigrate.Tui;

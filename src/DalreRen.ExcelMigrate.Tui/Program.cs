@@ -1,5 +1,4 @@
 using DalreRen.ExcelMigrate.Tui;
-using NStack;
 using Terminal.Gui;
 
 internal class Program

@@ -5,24 +5,24 @@ namespace DalreRen.ExcelMigrate.Windows;
 
 public static class Excel
 {
-    public static Microsoft.Office.Interop.Excel.Application NewApp()
+    public static Application NewApp()
     {
-        Type? officeType = Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")) ?? typeof(Microsoft.Office.Interop.Excel.Application);
-        Microsoft.Office.Interop.Excel.Application app = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(officeType)!;
+        Type? officeType = Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")) ?? typeof(Application);
+        Application app = (Application)Activator.CreateInstance(officeType)!;
 
         app.DisplayAlerts = false;
 
         return app;
     }
 
-    public static (Microsoft.Office.Interop.Excel.Application app, Microsoft.Office.Interop.Excel.Workbooks workbooks) Instantiate()
+    public static (Application app, Workbooks workbooks) Instantiate()
     {
-        Microsoft.Office.Interop.Excel.Application app = NewApp();
-        Microsoft.Office.Interop.Excel.Workbooks workbooks = app.Workbooks;
+        Application app = NewApp();
+        Workbooks workbooks = app.Workbooks;
         return (app, workbooks);
     }
 
-    public static void Finalize(Microsoft.Office.Interop.Excel.Application app, Microsoft.Office.Interop.Excel.Workbooks workbooks)
+    public static void Finalize(Application app, Workbooks workbooks)
     {
         Finalize(workbooks);
         Finalize(app);
@@ -30,11 +30,11 @@ public static class Excel
 
     public static void Finalize(Object obj)
     {
-        if (obj is Microsoft.Office.Interop.Excel.Application app)
+        if (obj is Application app)
         {
             app.Quit();
         }
-        else if (obj is Microsoft.Office.Interop.Excel.Workbooks workbooks)
+        else if (obj is Workbooks workbooks)
         {
             workbooks.Close();
         }
@@ -45,10 +45,10 @@ public static class Excel
         }
     }
 
-    public static List<string> FindFileReferences(this Microsoft.Office.Interop.Excel.Workbooks workbooks, string xlsPath)
+    public static List<string> FindFileReferences(this Workbooks workbooks, string xlsPath)
     {
         List<string> linked = new List<string>();
-        Microsoft.Office.Interop.Excel.Workbook? wb = null;
+        Workbook? wb = null;
 
         try
         {
@@ -61,9 +61,9 @@ public static class Excel
                 return linked;
             }
 
-            Array? linkList = wb.LinkSources(Microsoft.Office.Interop.Excel.XlLink.xlExcelLinks) as Array;
+            Array? linkList = wb.LinkSources(XlLink.xlExcelLinks) as Array;
 
-            if (linkList != null && linkList is Array)
+            if (linkList != null)
             {
                 foreach (var link in linkList)
                 {
@@ -84,9 +84,6 @@ public static class Excel
 
             return linked;
         }
-        catch {
-            throw;
-        }
         finally
         {
             if (wb != null)
@@ -97,13 +94,13 @@ public static class Excel
         }
     }
 
-    public static void SharepointifyLinks(this Microsoft.Office.Interop.Excel.Workbooks workbooks, String inFile, String outFile, OperationContext ctx)
+    public static void SharepointifyLinks(this Workbooks workbooks, String inFile, String outFile, OperationContext ctx)
     {
-        Microsoft.Office.Interop.Excel.Workbook wb = workbooks.Open(inFile, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+        Workbook wb = workbooks.Open(inFile, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
         try
         {
-            Array? linkList = wb.LinkSources(Microsoft.Office.Interop.Excel.XlLink.xlExcelLinks) as Array;
+            Array? linkList = wb.LinkSources(XlLink.xlExcelLinks) as Array;
             if (linkList != null)
             {
                 foreach (var link in linkList)
@@ -112,12 +109,12 @@ public static class Excel
                     if (lk != null && File.Exists(lk))
                     {
                         string lnk = ctx.SourceToWebPath(lk);
-                        wb.ChangeLink(lk, lnk, Microsoft.Office.Interop.Excel.XlLinkType.xlLinkTypeExcelLinks);
+                        wb.ChangeLink(lk, lnk, XlLinkType.xlLinkTypeExcelLinks);
                     }
                 }
             }
 
-            wb.SaveAs2(outFile, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+            wb.SaveAs2(outFile, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
         }
         finally
         {

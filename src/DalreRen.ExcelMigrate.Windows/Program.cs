@@ -24,21 +24,21 @@ public class Program
             {
                 foreach (var path in options.From)
                 {
-                    if (!System.IO.File.Exists(path))
+                    if (!File.Exists(path))
                     {
-                        System.Console.WriteLine($"File '{path}' not found");
+                        Console.WriteLine($"File '{path}' not found");
                         return;
                     }
                 }
 
-                options.To = options.To != null ? System.IO.Path.TrimEndingDirectorySeparator(options.To) : null;
+                options.To = options.To != null ? Path.TrimEndingDirectorySeparator(options.To) : null;
 
                 var (excelApp, workbooks) = Excel.Instantiate();
 
                 try
                 {
                     Dictionary<string, IMapNode> dict = new();
-                    List<IMapNode> tree = options.From.Select(f => ExcelMapBuilder.BuildNode(System.IO.Path.GetFullPath(f), dict, workbooks)).ToList();
+                    List<IMapNode> tree = options.From.Select(f => ExcelMapBuilder.BuildNode(Path.GetFullPath(f), dict, workbooks)).ToList();
 
                     var commonRoots = Utils.GetCommonRoot(dict.Keys);
 
@@ -52,27 +52,26 @@ public class Program
                     if (options.DryRun)
                     {
                         tree.ForEach(f => PrintMap(f, commonRoots.Count == 1 ? commonRoots.First().Value : null));
-                        System.Console.WriteLine("\r\nOperation list:");
-                        ops.ForEach(o => System.Console.WriteLine(o.Describe(scanCtx)));
+                        Console.WriteLine("\r\nOperation list:");
+                        ops.ForEach(o => Console.WriteLine(o.Describe(scanCtx)));
                     }
                     else
                     {
                         var client = Client.Connect();
-                        System.Console.WriteLine("Connected as " + ((await client.Me.GetAsync())?.DisplayName ?? "-") + "\r\n");
+                        Console.WriteLine("Connected as " + ((await client.Me.GetAsync())?.DisplayName ?? "-") + "\r\n");
 
                         var teams = (await client.Me.JoinedTeams.GetAsync())?.Value;
                         if (teams == null)
                         {
                             throw new Exception("failed to fetch drives");
                         }
-                        var joinedTeams = teams;
 
-                        System.Console.WriteLine($"Found {joinedTeams.Count} teams:");
-                        var team = ConsoleUtils.SelectObject(joinedTeams, obj => obj.DisplayName ?? obj.Id ?? "unknown team");
+                        Console.WriteLine($"Found {teams.Count} teams:");
+                        var team = ConsoleUtils.SelectObject(teams, obj => obj.DisplayName ?? obj.Id ?? "unknown team");
 
                         var teamChannels = await client.Teams[team.Id].Channels.GetAsync();
 
-                        System.Console.WriteLine("Select a channel:");
+                        Console.WriteLine("Select a channel:");
                         var channel = ConsoleUtils.SelectObject(teamChannels.Value, ch => ch.DisplayName ?? ch.Id ?? "unknown channel");
 
                         var fileFolder = await client.Teams[team.Id].Channels[channel.Id].FilesFolder.GetAsync();
@@ -80,7 +79,7 @@ public class Program
 
                         foreach (var op in ops)
                         {
-                            System.Console.WriteLine(op.Describe(ctx.Scan));
+                            Console.WriteLine(op.Describe(ctx.Scan));
                             await op.Perform(client, workbooks, ctx);
                         }
                     }
@@ -96,18 +95,18 @@ public class Program
     {
         for (int i = 0; i < level; i++)
         {
-            System.Console.Write("    ");
+            Console.Write("    ");
         }
 
         string path = root.GetPath();
         if (!string.IsNullOrEmpty(commonRoot))
         {
-            path = System.IO.Path.GetRelativePath(commonRoot, path);
+            path = Path.GetRelativePath(commonRoot, path);
         }
 
         if (root.IsStrong())
         {
-            System.Console.WriteLine("| {0}", path);
+            Console.WriteLine("| {0}", path);
             foreach (IMapNode r in root.GetReferences())
             {
                 PrintMap(r, commonRoot, level + 1);
@@ -115,7 +114,7 @@ public class Program
         }
         else
         {
-            System.Console.WriteLine("| [{0}]", path);
+            Console.WriteLine("| [{0}]", path);
         }
     }
 }

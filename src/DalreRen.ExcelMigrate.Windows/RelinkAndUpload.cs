@@ -11,7 +11,7 @@ public record RelinkAndUpload(string Path, IEnumerable<string> Dependencies) : I
         return $"fix {count} reference{(count == 1 ? "" : "s")} and upload file {Path} -> {ctx.SourceToTargetPath(Path)}";
     }
 
-    public async Task Perform(GraphServiceClient client, Microsoft.Office.Interop.Excel.Workbooks excel, OperationContext ctx)
+    public async Task Perform(GraphServiceClient client, Workbooks excel, OperationContext ctx)
     {
         var tempPath = System.IO.Path.GetTempFileName();
 

@@ -11,7 +11,7 @@ public record ResolveCycle(string Path) : IClientOperation
     }
 
 
-    public async Task Perform(GraphServiceClient client, Microsoft.Office.Interop.Excel.Workbooks excel, OperationContext ctx)
+    public async Task Perform(GraphServiceClient client, Workbooks excel, OperationContext ctx)
     {
         await new RelinkAndUpload(Path, Array.Empty<string>()).Perform(client, excel, ctx);
     }

@@ -10,7 +10,7 @@ public record SimpleUpload(string Path) : IClientOperation
         return "upload independent file " + Path + " -> " + ctx.SourceToTargetPath(Path);
     }
 
-    public async Task Perform(GraphServiceClient client, Microsoft.Office.Interop.Excel.Workbooks excel, OperationContext ctx)
+    public async Task Perform(GraphServiceClient client, Workbooks excel, OperationContext ctx)
     {
         var targetPath = ctx.Scan.SourceToTargetPath(ctx.ShadowFName ?? Path);
         using var source = System.IO.File.OpenRead(Path);

@@ -1,4 +1,3 @@
-using Microsoft.Graph.Models;
 
 namespace DalreRen.ExcelMigrate;
 

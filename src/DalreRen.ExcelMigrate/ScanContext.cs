@@ -8,8 +8,7 @@ public record ScanContext(Dictionary<string, string> SourceRoots, string? Target
     public (string, string) GetRelativeToRootPath(string sourcePath) 
     {
         var root = Path.GetPathRoot(sourcePath) ?? throw new ArgumentException("the path is not rooted", nameof(sourcePath));
-        if (!SourceRoots.TryGetValue(root, out var resolvedSourceRoot))
-            resolvedSourceRoot = null;
+        SourceRoots.TryGetValue(root, out var resolvedSourceRoot);
         
         // Get the relative path from the resolved root, if any
         var relativePath = !string.IsNullOrEmpty(resolvedSourceRoot) ? Path.GetRelativePath(resolvedSourceRoot, sourcePath) : sourcePath;
