@@ -2,7 +2,7 @@
 namespace DalreRen.ExcelMigrate;
 
 
-// OperationContext example, Sharepoint and Scan stuff combined
+// Sharepoint and Scan stuff combined
 public record OperationContext(ScanContext Scan, SharepointContext Sharepoint, string? ShadowFName = null) 
 {
     public string SourceToWebPath(string sourcePath) {
