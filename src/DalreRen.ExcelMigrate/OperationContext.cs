@@ -1,4 +1,3 @@
-
 namespace DalreRen.ExcelMigrate;
 
 
